@@ -1,6 +1,7 @@
 // The host's part, and no more: finds a node by its [Name], links its inputs and runs its cycles, as the
 // host program would. The tests join the nodes through this class too.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -59,6 +60,18 @@ namespace Example
             }
         }
 
+        /// <summary>Links each "LABEL=VALUE"; returns the first one that the node has no input for, or null.</summary>
+        public static string LinkAll(CustomNodeAsync node, IEnumerable<string> links)
+        {
+            foreach (string link in links)
+            {
+                int equals = link.IndexOf('=');
+                if (equals < 0 || !Link(node, link.Substring(0, equals), link.Substring(equals + 1)))
+                    return link;
+            }
+            return null;
+        }
+
         public static bool Connected(CustomNodeAsync node) => ((SocketBitOutput)Socket(node, "CONNECTED")).Value;
 
         /// <summary>One host cycle: Update, then UpdateAsync while the node runs.</summary>
@@ -72,13 +85,14 @@ namespace Example
         /// <summary>Runs cycles, one a cycle time, until CONNECTED is true or the cycles run out.</summary>
         public static bool RunUntilConnected(CustomNodeAsync node, int cycles)
         {
-            for (int i = 0; i < cycles && !Connected(node); i++)
+            for (int i = 0; i < cycles; i++)
             {
                 Cycle(node);
-                if (!Connected(node))
-                    Thread.Sleep((int)CycleTime);
+                if (Connected(node))
+                    return true;
+                Thread.Sleep((int)CycleTime);
             }
-            return Connected(node);
+            return false;
         }
 
         /// <summary>Every output socket as "LABEL = VALUE".</summary>

@@ -25,15 +25,11 @@ namespace Example
             Console.WriteLine(Host.Documentation(type));
 
             CustomNodeAsync node = Host.Create(type);
-            string[] links = new[] { "SWITCH ON=1", "PORT (COM256 by def.)=" + args[1] }.Concat(args.Skip(2)).ToArray();
-            foreach (string link in links)
+            string missing = Host.LinkAll(node, new[] { "SWITCH ON=1", "PORT (COM256 by def.)=" + args[1] }.Concat(args.Skip(2)));
+            if (missing != null)
             {
-                int equals = link.IndexOf('=');
-                if (equals < 0 || !Host.Link(node, link.Substring(0, equals), link.Substring(equals + 1)))
-                {
-                    Console.Error.WriteLine($"{args[0]} has no input for {link}");
-                    return 1;
-                }
+                Console.Error.WriteLine($"{args[0]} has no input for {missing}");
+                return 1;
             }
 
             Host.RunUntilConnected(node, 100);

@@ -12,15 +12,16 @@ namespace Tests
     public sealed class Bench : IDisposable
     {
         private readonly string folder = Directory.CreateTempSubdirectory("arduino").FullName;
+        private readonly string boardPortName;
         private readonly Process socat;
         private SerialPort boardPort;
 
         public Bench()
         {
             NodePort = Path.Combine(folder, "ttyNode");
-            string board = Path.Combine(folder, "ttyBoard");
-            socat = Process.Start("socat", $"pty,raw,echo=0,link={NodePort} pty,raw,echo=0,link={board}");
-            for (int i = 0; i < 100 && !(File.Exists(NodePort) && File.Exists(board)); i++)
+            boardPortName = Path.Combine(folder, "ttyBoard");
+            socat = Process.Start("socat", $"pty,raw,echo=0,link={NodePort} pty,raw,echo=0,link={boardPortName}");
+            for (int i = 0; i < 100 && !(File.Exists(NodePort) && File.Exists(boardPortName)); i++)
                 Thread.Sleep(50);
         }
 
@@ -30,7 +31,7 @@ namespace Tests
         /// <summary>Starts the board stand-in answering on its end.</summary>
         public void StartBoard()
         {
-            boardPort = new SerialPort(Path.Combine(folder, "ttyBoard"), 9600, Parity.None, 8, StopBits.One);
+            boardPort = new SerialPort(boardPortName, 9600, Parity.None, 8, StopBits.One);
             boardPort.Open();
             Task.Run(() => Board.Serve(boardPort));
         }

@@ -14,11 +14,8 @@ namespace Tests
         private static CustomNodeAsync Node(string name, string port, params string[] links)
         {
             CustomNodeAsync node = Host.Create(Host.Find(name));
-            Assert.True(Host.Link(node, "SWITCH ON", "1"));
-            if (port != null)
-                Assert.True(Host.Link(node, "PORT (COM256 by def.)", port));
-            foreach (string link in links)
-                Assert.True(Host.Link(node, link.Split('=')[0], link.Split('=')[1]));
+            string[] switchAndPort = port == null ? new[] { "SWITCH ON=1" } : new[] { "SWITCH ON=1", "PORT (COM256 by def.)=" + port };
+            Assert.Null(Host.LinkAll(node, switchAndPort.Concat(links)));
             return node;
         }
 
