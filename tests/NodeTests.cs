@@ -110,7 +110,12 @@ namespace Tests
             Assert.True((bool)Value(node, "OUT - 2"));
 
             if (how == "Reset")
+            {
                 node.Reset();
+                bench.Unplug();
+                Host.Cycle(node);
+                Assert.False(Host.Connected(node));
+            }
             else if (how == "Destroy")
                 node.Destroy();
             else

@@ -254,9 +254,10 @@ namespace ArduinoAnalog
                     }
                 }
             }
-            catch (Exception)                           // error parsing port
+            catch (Exception)                           // closing the port failed: drop it, a new one is opened later
             {
-               
+                Connected.Value = false;
+                ArduinoSp = null;
             }
         }
 
@@ -312,6 +313,7 @@ namespace ArduinoAnalog
             {
                 // Any exception ends up here, including failed parsing, timeouts and failed Open.
                 // The port may be null if the constructor itself threw.
+                Connected.Value = false;                                                                        // connection lost
                 if (ArduinoSp != null)                                                                          // port may not have been created
                 {
                     if (ArduinoSp.IsOpen)                                                                       // if port is still open 
