@@ -269,13 +269,13 @@ namespace ArduinoAnalog
                 // if it is linked, otherwise it is "COM256".
                 if (ArduinoSp == null)                                                                          // if node is at init state
                 {
-                    string portN = "COM256";                                                                    // FULL DEFAULT PORT NO 
+                    string portName = "COM256";                                                                 // FULL DEFAULT PORT NO 
                     if (PortArduino.IsLinked)                                                                   // if port connected with another pin
                     {                                                            
-                        portN = PortArduino.Value;                                                              // parse the port COM x
+                        portName = PortArduino.Value;                                                           // parse the port COM x
                     }
                                 
-                    ArduinoSp = new SerialPort(portN, 
+                    ArduinoSp = new SerialPort(portName, 
                                         9600, 
                                         Parity.None, 
                                         8, 
