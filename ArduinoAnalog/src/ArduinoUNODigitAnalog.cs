@@ -113,8 +113,7 @@ namespace ArduinoAnalog
                     // command is sent, so replies are matched to pins purely by order. Only "1\r"
                     // sets the output true. Anything else sets it false.
                     string answer = ArduinoSp.ReadLine();       // waiting for value @@
-                    bool OUT = answer == "1\r"? true: false;
-                    digit.Value = OUT;                     // check the answer from the arduino and set it to the digit out
+                    digit.Value = answer == "1\r";         // check the answer from the arduino and set it to the digit out
                 }
             
 
@@ -127,15 +126,11 @@ namespace ArduinoAnalog
                 cmd = "<ConnectIOAnalogOutput" + "|" + number.ToString() + ">";         // sending the analog command 
                 ArduinoSp.WriteLine(cmd);                                               // write the command
                 
-                float Value = 0f;                                                       // float value from the analog output
-
                 string answer = ArduinoSp.ReadLine();                                   // read the result
                 // Scales a 0..255 PWM count to volts. For example, 255 gives 5.0 V and 128 gives
                 // about 2.51 V. float.Parse accepts the trailing "\r" as white space but throws on
                 // non-numeric text, which ends the exchange through the caller's catch.
-                Value = float.Parse(answer) * 5.0f / 255f;                              // rasterize the value to Volts (5V)
-                
-                analog.Value = Value;                                                   // sending the float output                   
+                analog.Value = float.Parse(answer) * 5.0f / 255f;                       // rasterize the value to Volts (5V)
             }
 
            
